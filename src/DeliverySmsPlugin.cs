@@ -136,8 +136,8 @@ namespace Brarovo.Front.Api.DeliverySms
                     break;
                 }
             }
-            else if (delivery.Status != OrderStatus.CLOSED && ShouldNotifyOnSumChanged(hostDeliverySettings, savedState, full, total, delivery) &&
-                     delivery.DeliveryStatus.NotIn(DeliveryStatus.CANCELLED, DeliveryStatus.CLOSED))
+            else if (delivery.Status != OrderStatus.Closed && ShouldNotifyOnSumChanged(hostDeliverySettings, savedState, full, total, delivery) &&
+                     delivery.DeliveryStatus.NotIn(DeliveryStatus.Cancelled, DeliveryStatus.Closed))
             {
                 var smsTemplate = hostDeliverySettings.SmsNotificationTemplates.SumChange;
                 if (string.IsNullOrEmpty(smsTemplate))
@@ -252,7 +252,7 @@ namespace Brarovo.Front.Api.DeliverySms
                     lastSavedSmsSendingEvent);
                 return false;
             }
-            if (delivery.OrderType.OrderServiceType == OrderServiceTypes.SELF_SERVICE && currentSmsSendingEvent.In(DeliverySmsSendingEventType.DeliveryInProgress, DeliverySmsSendingEventType.OnTheWay))
+            if (delivery.OrderType.OrderServiceType == OrderServiceTypes.SELF_SERVICE && currentSmsSendingEvent.In(DeliverySmsSendingEventType.ChangeToWaitingStatus, DeliverySmsSendingEventType.ChangeToOnWayStatus))
             {
                 PluginContext.Log.InfoFormat("No sms for delivery order {0} ({1}): order is self service, there is no sms for status {2}.", delivery.Number, delivery.Id, currentSmsSendingEvent);
                 return false;
@@ -262,10 +262,10 @@ namespace Brarovo.Front.Api.DeliverySms
                 PluginContext.Log.InfoFormat("No sms for delivery order {0} ({1}): client doesn't receive notifications.", delivery.Number, delivery.Id);
                 return false;
             }
-            if (currentSmsSendingEvent == DeliverySmsSendingEventType.Closed)
+            if (currentSmsSendingEvent == DeliverySmsSendingEventType.ChangeToClosedStatus)
             {
                 // A Closed text is skipped once Delivered or any later status has been texted.
-                if (lastSavedSmsSendingEvent.HasValue && lastSavedSmsSendingEvent.Value >= DeliverySmsSendingEventType.Delivered)
+                if (lastSavedSmsSendingEvent.HasValue && lastSavedSmsSendingEvent.Value >= DeliverySmsSendingEventType.ChangeToDeliveredStatus)
                 {
                     PluginContext.Log.InfoFormat("No sms for delivery order {0} ({1}): order is closed and sms for status 'Delivered' was already sent.", delivery.Number, delivery.Id);
                     return false;
@@ -277,7 +277,7 @@ namespace Brarovo.Front.Api.DeliverySms
                 }
             }
 
-            if (currentSmsSendingEvent == DeliverySmsSendingEventType.Delivered && !IsSmsActualByTime(delivery.ActualDeliverTime))
+            if (currentSmsSendingEvent == DeliverySmsSendingEventType.ChangeToDeliveredStatus && !IsSmsActualByTime(delivery.ActualDeliverTime))
             {
                 PluginContext.Log.InfoFormat("No sms for delivery order {0} ({1}): order is set delivered when it's outdated.", delivery.Number, delivery.Id);
                 return false;

@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.DeliverySms
             CompileTemplateIfNeeded(templates.ChangeToWaitingStatus);
             CompileTemplateIfNeeded(templates.ChangeToOnWayStatus);
             CompileTemplateIfNeeded(templates.ChangeToDeliveredStatus);
-            CompileTemplateIfNeeded(templates.ChangeToDeliveredStatus);
+            CompileTemplateIfNeeded(templates.ChangeToClosedStatus);
             CompileTemplateIfNeeded(templates.ChangeToCancelledStatus);
         }
 

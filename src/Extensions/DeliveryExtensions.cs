@@ -23,8 +23,8 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
                     return DeliverySmsSendingEventType.ChangeToUnconfirmedStatus;
                 case DeliveryStatus.New:
                     // Completed is checked before started, so an order with every live item
-                    // printed or cooked reports cooking completed; only otherwise does any held or
-                    // new item report cooking started.
+                    // printed or cooked reports cooking completed; only otherwise does any item at
+                    // the kitchen report cooking started.
                     if (CheckDeliveryStatusIsCookingCompleted(delivery))
                     {
                         return DeliverySmsSendingEventType.ChangeToCookingCompletedStatus;
@@ -66,7 +66,7 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
             // empty list would be true.
             if (products.Any())
             {
-                return products.All(product => product.Status.In(OrderItemStatus.Printed, OrderItemStatus.Cooked));
+                return products.All(product => product.Status.In(OrderItemStatus.PrintedNotCooking, OrderItemStatus.CookingCompleted));
             }
 
             return false;
@@ -76,7 +76,7 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
         {
             return delivery.Items
                 .Where(product => !product.Deleted)
-                .ToList().Any(product => product.Status.In(OrderItemStatus.Holded, OrderItemStatus.New));
+                .ToList().Any(product => product.Status.In(OrderItemStatus.CookingStarted));
         }
     }
 }

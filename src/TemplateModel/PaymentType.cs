@@ -1,0 +1,18 @@
+using System;
+
+namespace Brarovo.Front.Api.DeliverySms.TemplateModel
+{
+    public sealed class PaymentType
+    {
+        public PaymentType(Guid id, string name, bool isCash)
+        {
+            Id = id;
+            Name = name;
+            IsCash = isCash;
+        }
+
+        public Guid Id { get; }
+        public string Name { get; }
+        public bool IsCash { get; }
+    }
+}

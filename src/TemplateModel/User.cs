@@ -1,0 +1,18 @@
+using System;
+
+namespace Brarovo.Front.Api.DeliverySms.TemplateModel
+{
+    public sealed class User
+    {
+        public User(Guid id, string name, string cellPhone)
+        {
+            Id = id;
+            Name = name;
+            CellPhone = cellPhone;
+        }
+
+        public Guid Id { get; }
+        public string Name { get; }
+        public string CellPhone { get; }
+    }
+}
