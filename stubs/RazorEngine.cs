@@ -16,7 +16,7 @@ namespace RazorEngine
 {
     public static class Engine
     {
-        public static IRazorEngineService Razor { get; set; } = RazorEngineService.Create(new TemplateServiceConfiguration());
+        public static IRazorEngineService Razor { get; set; }
     }
 }
 
