@@ -127,7 +127,7 @@ namespace Brarovo.Front.Api.DeliverySms
                         continue;
                     }
 
-                    SendSms(delivery, message);
+                    if (!SendSms(delivery, message)) { return; }
 
                     // Saves the current event even when an earlier status was the one texted.
                     // Skipped statuses are therefore never sent later. Example: last saved A,
@@ -153,7 +153,7 @@ namespace Brarovo.Front.Api.DeliverySms
                     return;
                 }
 
-                SendSms(delivery, message);
+                if (!SendSms(delivery, message)) { return; }
 
                 // Keeps the saved status so the sum text does not count as a status step.
                 storage.SaveOrUpdate(delivery.DeliveryId, savedState?.DeliverySmsSendingEvent ?? currentSmsSendingEvent, full, total);
@@ -180,7 +180,7 @@ namespace Brarovo.Front.Api.DeliverySms
             return notSendedSmsSendingEvents.OrderByDescending(smsEvent => smsEvent).ToList();
         }
 
-        private void SendSms(IDeliveryOrder delivery, string message)
+        private bool SendSms(IDeliveryOrder delivery, string message)
         {
             try
             {
@@ -194,6 +194,7 @@ namespace Brarovo.Front.Api.DeliverySms
                 {
                     PluginContext.Log.InfoFormat("Sms was successfully sent: text \"{0}\", phone {1}, delivery #{2}", message, delivery.Phone, delivery.Number);
                 }
+                return !result.IsError;
             }
             catch (ServerConnectionException)
             {
@@ -203,6 +204,7 @@ namespace Brarovo.Front.Api.DeliverySms
             {
                 PluginContext.Log.Error("Error on sms sending.", e);
             }
+            return false;
         }
 
         /// <summary>
@@ -297,6 +299,7 @@ namespace Brarovo.Front.Api.DeliverySms
 
         public void Dispose()
         {
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomainOnUnhandledException;
             resourcesHolder?.Dispose();
         }
 
@@ -321,12 +324,13 @@ namespace Brarovo.Front.Api.DeliverySms
             var enableStream = deliverySettingsStream.Where(enabled => enabled);
             var disableStream = deliverySettingsStream.Where(enabled => !enabled);
 
+            var eventLoopScheduler = new EventLoopScheduler();
             var deliveryChangedSubscriber = enableStream
                 .SelectMany(_ =>
                     PluginContext.Notifications.DeliveryOrderChanged
                         .TakeUntil(disableStream)
                 )
-                .ObserveOn(new EventLoopScheduler())
+                .ObserveOn(eventLoopScheduler)
                 .Subscribe(DeliveryChangedHandler);
 
             subject.OnNext(PluginContext.Operations.GetHostDeliverySettings());
@@ -334,6 +338,7 @@ namespace Brarovo.Front.Api.DeliverySms
             subject.Dispose();
 
             resourcesHolder.Add(deliveryChangedSubscriber);
+            resourcesHolder.Add(eventLoopScheduler);
         }
 
         private void InitStorage()

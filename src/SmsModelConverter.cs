@@ -64,7 +64,7 @@ namespace Brarovo.Front.Api.DeliverySms
                 delivery.PrintTime,
                 delivery.SendTime,
                 delivery.ActualDeliverTime,
-                delivery.ConfirmTime,
+                delivery.DeliveryCloseTime,
                 delivery.PredictedCookingCompleteTime,
                 delivery.PredictedDeliveryTime,
                 delivery.Duration,
@@ -250,9 +250,8 @@ namespace Brarovo.Front.Api.DeliverySms
             if (secondaryComponent != null)
             {
                 product = ConvertProduct(secondaryComponent.Product);
-                // Secondary modifiers use the default parent amount of 1, so their amounts are not
-                // divided.
-                var secondaryModifiers = secondaryComponent.Modifiers.Select((IOrderModifierItem modifierItem) => ConvertOrderItemModifier(modifierItem)).ToList();
+                // Secondary modifiers, like the primary ones, are scaled against the component's share.
+                var secondaryModifiers = secondaryComponent.Modifiers.Select((IOrderModifierItem modifierItem) => ConvertOrderItemModifier(modifierItem, componentsAmount)).ToList();
                 yield return new OrderItem(
                     secondaryComponent.Id,
                     product,

@@ -179,7 +179,8 @@ namespace Brarovo.Front.Api.DeliverySms.Tests
                 ChangeToNewStatus = "@Model.Customer.Name, @Model.Address.Reduced: @(string.Join(\"; \", Model.Order.Items.Select(i => i.Product.Name + \" x\" + i.Amount"
                     + " + string.Concat(i.Modifiers.Select(m => \" +\" + m.Name + \" x\" + m.Amount))))). Paid @(string.Join(\", \", Model.Order.Payments.Select(p =>"
                     + " (p.Type.IsCash ? \"cash \" : \"card \") + SmsTemplatesHelper.MoneyToString(p.Sum)))), change @SmsTemplatesHelper.MoneyToString(Model.Order.ChangeSum),"
-                    + " total @SmsTemplatesHelper.RoundMoney(Model.Order.ResultSum), by @SmsTemplatesHelper.GeneralShortDateFormat(Model.ExpectedDeliverTime.Value).",
+                    + " total @SmsTemplatesHelper.RoundMoney(Model.Order.ResultSum), by @SmsTemplatesHelper.GeneralShortDateFormat(Model.ExpectedDeliverTime.Value),"
+                    + " closed @SmsTemplatesHelper.GeneralShortDateFormat(Model.CloseTime.Value).",
                 ChangeToCookingStartedStatus = "@Model.Nope",
             });
             ModifierItem Modifier(string name, decimal amount) => new ModifierItem { Product = new Product { Name = name }, Amount = amount };
@@ -203,9 +204,11 @@ namespace Brarovo.Front.Api.DeliverySms.Tests
             delivery.Client = new Client { Name = "Ann" };
             delivery.Address = new Address { Street = new Street { Name = "Elm Street", City = new Named { Name = "Springfield" } }, House = "12", Building = "2", Flat = "3" };
             delivery.ExpectedDeliverTime = new DateTime(2026, 12, 24, 18, 30, 0);
+            delivery.ConfirmTime = new DateTime(2026, 12, 24, 17, 50, 0);
+            delivery.DeliveryCloseTime = new DateTime(2026, 12, 24, 19, 0, 0);
 
             Assert.Equal("Ann, Springfield, Elm Street 12 bldg. 2, apt. 3: Soup x2 +Bread x4; Half A x1 +Sauce x2 +Cheese x2; Half B x1 +Olives x3."
-                + " Paid cash 100.00 €, card 20.00 €, change 15.00 €, total 104.57, by 12/24/2026 18:30.", Text(delivery));
+                + " Paid cash 100.00 €, card 20.00 €, change 15.00 €, total 104.57, by 12/24/2026 18:30, closed 12/24/2026 19:00.", Text(delivery));
             soup.Status = OrderItemStatus.CookingStarted;
             Change(delivery, "sms is empty");
             Assert.Contains(host.LogLines, line => line.StartsWith("ERROR Can't generate message by model"));
@@ -213,17 +216,20 @@ namespace Brarovo.Front.Api.DeliverySms.Tests
         }
 
         [Fact]
-        public void SendFailuresAreLoggedAndTheNextDeliveryIsTexted()
+        public void FailedTextsAreLoggedAndSentAgainOnTheNextEvent()
         {
             Start(StatusTemplates());
             var noPhone = NewDelivery(16);
             noPhone.Phone = null;
             Change(noPhone, "ERROR Error on sms sending: text \"new 16 for 10\", phone , delivery #16: The phone number is empty.");
             host.Offline = true;
-            Change(NewDelivery(17), "Connection is not available");
+            var offline = NewDelivery(17);
+            Change(offline, "Connection is not available");
             host.Offline = false;
-            Assert.Equal("new 18 for 10", Text(NewDelivery(18)));
-            Assert.Single(host.Texts);
+            Assert.Equal("new 17 for 10", Text(offline));
+            noPhone.Phone = "+15550100";
+            Assert.Equal("new 16 for 10", Text(noPhone));
+            Assert.Equal(2, host.Texts.Count);
         }
 
         [Fact]
