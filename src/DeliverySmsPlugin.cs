@@ -338,14 +338,14 @@ namespace Brarovo.Front.Api.DeliverySms
             subject.Dispose();
 
             resourcesHolder.Add(deliveryChangedSubscriber);
-            resourcesHolder.Add(eventLoopScheduler);
+            // Released on the event loop, after the event being handled has saved its state.
+            resourcesHolder.Add(new ScheduledDisposable(eventLoopScheduler, new CompositeDisposable(storage, eventLoopScheduler)));
         }
 
         private void InitStorage()
         {
             var pluginLocalStoragePath = PluginContext.Integration.GetDataStorageDirectoryPath();
             storage = new StateStorage(Path.Combine(pluginLocalStoragePath, "NotificationStateStore.sdf"));
-            resourcesHolder.Add(storage);
             // Cleanup runs once, at startup only.
             storage.CleanupOldData();
         }

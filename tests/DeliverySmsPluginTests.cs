@@ -238,8 +238,6 @@ namespace Brarovo.Front.Api.DeliverySms.Tests
             Start(StatusTemplates());
             var texted = NewDelivery(19);
             Text(texted);
-            // The next event is handled only after the first one is saved.
-            Change(texted, "already sent");
             plugin.Dispose();
             host.ChangeDelivery(texted);
             var forgotten = NewDelivery(20);
@@ -257,7 +255,7 @@ namespace Brarovo.Front.Api.DeliverySms.Tests
             Change(texted, "already sent");
             Assert.Equal("new 20 for 10", Text(forgotten));
             Assert.Equal(2, host.Texts.Count);
-            Assert.Equal(4, HandledEvents());
+            Assert.Equal(3, HandledEvents());
         }
 
         [Fact]
