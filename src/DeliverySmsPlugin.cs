@@ -324,7 +324,9 @@ namespace Brarovo.Front.Api.DeliverySms
             var enableStream = deliverySettingsStream.Where(enabled => enabled);
             var disableStream = deliverySettingsStream.Where(enabled => !enabled);
 
-            var eventLoopScheduler = new EventLoopScheduler();
+            // A foreground thread, so the program does not end before the event being handled has
+            // saved its state.
+            var eventLoopScheduler = new EventLoopScheduler(start => new Thread(start));
             var deliveryChangedSubscriber = enableStream
                 .SelectMany(_ =>
                     PluginContext.Notifications.DeliveryOrderChanged
