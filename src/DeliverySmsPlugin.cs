@@ -97,8 +97,8 @@ namespace Brarovo.Front.Api.DeliverySms
             }
 
             // Both sums cover every related order, not only this part.
-            var total = relatedDeliveries.Sum(d => d.ResultSum);
-            var full = relatedDeliveries.Sum(d => d.FullSum);
+            var resultSum = relatedDeliveries.Sum(d => d.ResultSum);
+            var fullSum = relatedDeliveries.Sum(d => d.FullSum);
             var savedState = storage.TryGetByDeliveryId(delivery.DeliveryId);
             var lastSavedSmsSendingEvent = savedState?.DeliverySmsSendingEvent;
             var currentSmsSendingEvent = delivery.GetDeliverySmsSendingEventType();
@@ -132,11 +132,11 @@ namespace Brarovo.Front.Api.DeliverySms
                     // Saves the current event even when an earlier status was the one texted.
                     // Skipped statuses are therefore never sent later. Example: last saved A,
                     // current C, C template empty, B sent, C saved.
-                    storage.SaveOrUpdate(delivery.DeliveryId, currentSmsSendingEvent, full, total);
+                    storage.SaveOrUpdate(delivery.DeliveryId, currentSmsSendingEvent, fullSum, resultSum);
                     break;
                 }
             }
-            else if (delivery.Status != OrderStatus.Closed && ShouldNotifyOnSumChanged(hostDeliverySettings, savedState, full, total, delivery) &&
+            else if (delivery.Status != OrderStatus.Closed && ShouldNotifyOnSumChanged(hostDeliverySettings, savedState, fullSum, resultSum, delivery) &&
                      delivery.DeliveryStatus.NotIn(DeliveryStatus.Cancelled, DeliveryStatus.Closed))
             {
                 var smsTemplate = hostDeliverySettings.SmsNotificationTemplates.SumChange;
@@ -156,7 +156,7 @@ namespace Brarovo.Front.Api.DeliverySms
                 if (!SendSms(delivery, message)) { return; }
 
                 // Keeps the saved status so the sum text does not count as a status step.
-                storage.SaveOrUpdate(delivery.DeliveryId, savedState?.DeliverySmsSendingEvent ?? currentSmsSendingEvent, full, total);
+                storage.SaveOrUpdate(delivery.DeliveryId, savedState?.DeliverySmsSendingEvent ?? currentSmsSendingEvent, fullSum, resultSum);
             }
         }
 
