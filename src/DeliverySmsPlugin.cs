@@ -36,7 +36,7 @@ namespace Brarovo.Front.Api.DeliverySms
         private IDeliverySettings hostDeliverySettings;
 
         /// <summary>
-        /// Хранилище ресурсов плагина.
+        /// Holds the plug-in's resources.
         /// </summary>
         private readonly CompositeDisposable resourcesHolder = new CompositeDisposable();
 
