@@ -11,14 +11,14 @@ namespace Brarovo.Front.Api.DeliverySms
             var currencySettings = PluginContext.Operations.GetHostRestaurant().Currency;
             // Currency positive patterns 1 and 3 place the symbol after the amount, so a space is
             // requested only in those layouts.
-            var neeSpace = (currencySettings.FormatInfo.CurrencyPositivePattern == 1 || currencySettings.FormatInfo.CurrencyPositivePattern == 3);
+            var needSpace = (currencySettings.FormatInfo.CurrencyPositivePattern == 1 || currencySettings.FormatInfo.CurrencyPositivePattern == 3);
 
             return MoneyUtils.MoneyToStringWithCulture(
                 value,
                 currencySettings.FormatInfo.CurrencyDecimalDigits,
                 currencySettings.MinimumDenomination,
                 currencySettings.FormatInfo.CurrencySymbol,
-                neeSpace,
+                needSpace,
                 null);
         }
 
