@@ -136,7 +136,7 @@ namespace Brarovo.Front.Api.DeliverySms
 
             var resultSum = splitOrders.Sum(o => o.ResultSum);
             
-            var orderInfo = new OrderInfo(
+            return new OrderInfo(
                 order.Id,
                 fullSum,
                 resultSum,
@@ -149,8 +149,6 @@ namespace Brarovo.Front.Api.DeliverySms
                 order.ProcessedPaymentsSum,
                 orderItems,
                 paymentItems);
-            
-            return orderInfo;
         }
 
         private static OrderInfo.OrderStatus ConvertOrderStatus(Brarovo.Front.Api.Data.Orders.OrderStatus status)
@@ -251,7 +249,7 @@ namespace Brarovo.Front.Api.DeliverySms
             {
                 product = ConvertProduct(secondaryComponent.Product);
                 // Secondary modifiers, like the primary ones, are scaled against the component's share.
-                var secondaryModifiers = secondaryComponent.Modifiers.Select((IOrderModifierItem modifierItem) => ConvertOrderItemModifier(modifierItem, componentsAmount)).ToList();
+                var secondaryModifiers = secondaryComponent.Modifiers.Select(m => ConvertOrderItemModifier(m, componentsAmount)).ToList();
                 yield return new OrderItem(
                     secondaryComponent.Id,
                     product,
@@ -368,7 +366,7 @@ namespace Brarovo.Front.Api.DeliverySms
                     return PaymentItem.PaymentStatus.Cancelled;
                 default:
                     throw new ArgumentOutOfRangeException($"Unknown payment status: {status}");
-            };
+            }
         }
 
         private static User ConvertUser(IUser user)
