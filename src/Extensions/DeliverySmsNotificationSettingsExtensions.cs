@@ -10,14 +10,14 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
         /// notice is not configured, and callers should treat that as nothing to send.
         /// </summary>
         public static string GetTemplate(this DeliverySmsNotificationTemplates notificationSettings,
-            DeliverySmsSendingEventType deliveryStatus)
+            DeliverySmsSendingEventType sendingEventType)
         {
             if (notificationSettings == null)
                 throw new ArgumentNullException("notificationSettings");
 
-            // Every event type that GetDeliveryExtensions can return must have a case here, or it
+            // Every event type that GetDeliverySmsSendingEventType can return must have a case here, or it
             // falls through to the throw.
-            switch (deliveryStatus)
+            switch (sendingEventType)
             {
                 case DeliverySmsSendingEventType.ChangeToUnconfirmedStatus:
                     return notificationSettings.ChangeToUnconfirmedStatus;
@@ -40,7 +40,7 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
                 default:
                     // Also thrown for any event type added later without a matching template
                     // property.
-                    throw new ArgumentOutOfRangeException("deliveryStatus");
+                    throw new ArgumentOutOfRangeException("sendingEventType");
             }
         }
     }
