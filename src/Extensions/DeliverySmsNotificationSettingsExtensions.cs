@@ -15,8 +15,8 @@ namespace Brarovo.Front.Api.DeliverySms.Extensions
             if (notificationSettings == null)
                 throw new ArgumentNullException("notificationSettings");
 
-            // Every event type that GetDeliverySmsSendingEventType can return must have a case here, or it
-            // falls through to the throw.
+            // Every event type that GetDeliverySmsSendingEventType can return must have a case
+            // here, or it falls through to the throw.
             switch (sendingEventType)
             {
                 case DeliverySmsSendingEventType.ChangeToUnconfirmedStatus:
